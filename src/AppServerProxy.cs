@@ -58,13 +58,10 @@ namespace AppServerClient
             }
             catch (TimeoutException ex)
             {
+                // The server may have applied the delta before the timeout, so it is not sent
+                // again: the session is rebuilt and the timeout reported.
                 InicializaServer();
-                Object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                {
-                    return DBNull.Value;
-                }
-                return result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -294,17 +291,17 @@ namespace AppServerClient
             catch (CommunicationException ex)
             {
                 // Transport failures are returned as values here, not thrown, so a login attempted
-                // during InicializaServer does not trigger another reconnect. The output of 0 with
-                // the error text still reaches the caller.
+                // during InicializaServer does not trigger another reconnect. They return 1, a
+                // failed login, with the error text.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -500,8 +497,7 @@ namespace AppServerClient
             }
             catch (CommunicationException ex)
             {
-                // Both transport failures reconnect and re-run the statement once, so the server
-                // may execute it twice if the first attempt reached it.
+                // A lost connection reconnects and re-runs the statement once.
                 InicializaServer();
                 object[] arrParams = (object[])pDataIN;
                 object[] d_out;
@@ -512,12 +508,9 @@ namespace AppServerClient
             }
             catch (TimeoutException ex)
             {
+                // The statement may have run before the timeout, so it is not run again.
                 InicializaServer();
-                object[] arrParams = (object[])pDataIN;
-                object[] d_out;
-                int result = com.EjecutarSQL(arrParams, out d_out, out pStError);
-                pDataOUT = d_out;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -529,8 +522,8 @@ namespace AppServerClient
 
         /// <summary>
         /// Rebuilds the channel and logs in again with the last login input. Used by the catch
-        /// blocks that retry once. If the retried call fails again, its exception is not caught
-        /// here and reaches the COM caller unwrapped.
+        /// blocks that retry once, and by those whose call may already have run. If the retried
+        /// call fails again, its exception is not caught here and reaches the COM caller unwrapped.
         /// </summary>
         private void InicializaServer()
         {
@@ -555,8 +548,12 @@ namespace AppServerClient
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one. Every operation goes through
-            // this field, so this must run before any other call.
+            // Aborts the previous channel and replaces it. Every operation goes through this
+            // field, so this must run before any other call.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 

@@ -14,6 +14,8 @@ namespace KactusDiscovery
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
             Channel = factory.CreateChannel();
+            // The factory serves this one channel, so it goes when the channel is closed or aborted.
+            ((IClientChannel)Channel).Closed += (sender, e) => factory.Abort();
         }
     }
 }

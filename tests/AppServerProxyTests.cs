@@ -1,7 +1,11 @@
 using AppServer;
 using AppServerClient;
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
@@ -184,6 +188,33 @@ namespace Tests
         }
 
         [Fact]
+        public void Timeout_IsReportedAndTheWriteIsNotSentAgain()
+        {
+            using (AppServerProxy updates = LoggedIn(), sql = LoggedIn())
+            {
+                Sql(sql, "create table Demora (n integer)");
+                foreach (var proxy in new[] { updates, sql })
+                {
+                    var channel = (IContextChannel)typeof(AppServerProxy).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+                    channel.OperationTimeout = TimeSpan.FromMilliseconds(500);
+                }
+                Task update, insert;
+                // The server waits on its database while the test holds it, so both calls time out
+                // and run only once the test lets go.
+                lock (typeof(AppServerHost).GetField("Db").GetValue(null))
+                {
+                    int errors;
+                    update = Task.Run(() => Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("Demora", "1", 0, out errors, ref owner)));
+                    insert = Task.Run(() => Assert.Throws<COMException>(() => Sql(sql, "insert into Demora values (?)", 2)));
+                    Thread.Sleep(2000);
+                }
+                Task.WaitAll(update, insert);
+                SpinWait.SpinUntil(() => Sql(sql, "select n from Demora").Length >= 2, TimeSpan.FromSeconds(5));
+                Assert.Equal(new object[] { "1", "2" }, Sql(sql, "select n from Demora order by n"));
+            }
+        }
+
+        [Fact]
         public void AfterRestart_RetryingCallsReconnectAndTheOthersFail()
         {
             using (AppServerProxy records = LoggedIn(), execute = LoggedIn(), sql = LoggedIn(), generic = LoggedIn())
@@ -195,6 +226,9 @@ namespace Tests
                 object args = "";
                 Assert.Equal("7", GetRecords(records, "Reinicio", -1, "", ref args));
                 Assert.Throws<COMException>(() => Execute(execute, "Reinicio", "delete from Reinicio", ""));
+                // Under Mono the dropped session ends in a TimeoutException, so EjecutarSQL
+                // reconnects without running the statement again.
+                Assert.Throws<COMException>(() => Sql(sql, "select n from Reinicio"));
                 Assert.Equal(new object[] { "7" }, Sql(sql, "select n from Reinicio"));
                 object dataOut;
                 var ex = Assert.Throws<COMException>(() => generic.Generic(new object[] { "a" }, out dataOut));
