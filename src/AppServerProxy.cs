@@ -22,8 +22,8 @@ namespace AppServerClient
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -530,7 +530,7 @@ namespace AppServerClient
             // Reuses the two values from the last Set_Appserver call. This builds a fresh channel
             // because the service contract requires a session, and a faulted or timed-out
             // sessioned channel cannot carry further calls.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // The stored login payload is sent again on the new channel, so a reconnect only works
             // after ProgramLogin has succeeded once and set g_data_in. A return of 1 is treated as
             // a failed login and surfaces the server's error text to the COM caller.
@@ -544,17 +544,17 @@ namespace AppServerClient
         /// Must be called first by COM clients. The two values are kept so that InicializaServer
         /// can rebuild an identical channel later.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Aborts the previous channel and replaces it. Every operation goes through this
             // field, so this must run before any other call.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
