@@ -435,8 +435,7 @@ namespace AppServerClient
             try
             {
                 object[] arrHistorial = (object[])pDataIN;
-                int result = com.GenerarRMT(arrHistorial);
-                return result;
+                return com.GenerarRMT(arrHistorial);
             }
             catch (FaultException ex)
             {
