@@ -267,7 +267,7 @@ namespace AppServerClient
         }
 
 
-        #region "X INTERFACE"
+        #region "LOGIN"
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -310,7 +310,7 @@ namespace AppServerClient
         }
         #endregion
 
-        #region "Y INTERFACE" 
+        #region "CUSTOM CALLS" 
 
 
         public int Generic(object pDataIN, out object pDataOUT)
